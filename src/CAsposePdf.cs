@@ -4,6 +4,7 @@ using System.Runtime.ExceptionServices;
 using System.Reflection;
 using System.IO;
 using System.Text;
+using System.Diagnostics;
 
 internal class CAsposePdf: IDisposable
 {
@@ -42,6 +43,14 @@ internal class CAsposePdf: IDisposable
     public uint GetImageSize()
     {
         return this.m_uiImageDataLength;
+    }
+
+	/// <summary>
+	/// returns stored ImageBuffer.
+	/// </summary>
+    unsafe public byte *GetImageBuffer()
+    {
+        return this.m_pbImageBuffer;
     }
 
 	/// <summary>
@@ -126,6 +135,79 @@ internal class CAsposePdf: IDisposable
         }
 
         return mcmLine;
+    }
+
+    /// <summary>
+    /// Renders one page of a PDF file into the image buffer.
+    /// </summary>
+    /// <param name="strFilePath">
+    /// Path to the PDF file.
+    /// </param>
+    /// <param name="uiPageIndex">
+    /// page index, starting with 1 (one)
+    /// </param>
+    /// <param name="bKeepAnnotations">
+    /// if set to <c>true</c> keep annotations; otherwise, <c>false</c>.
+    /// </param>
+    /// <param name="strPassword">
+    /// Password for PDF files that are encrypted; otherwise, <c>Null</c>.
+    /// </param>
+    /// <returns>
+    /// The object holding the image buffer.
+    /// </returns>
+    unsafe static public CAsposePdf Open(string strFilePath, uint uiPageIndex, bool bKeepAnnotations, byte *strPassword)
+    {
+        byte[] abImage = RunCommandLine(BuildCommandLine(strFilePath, uiPageIndex, bKeepAnnotations, false, strPassword));
+        CAsposePdf pdf = new CAsposePdf();
+        pdf.m_pbImageBuffer = (byte *)Module1.malloc((uint)abImage.Length);
+        Marshal.Copy(abImage, 0, new IntPtr(pdf.m_pbImageBuffer), abImage.Length);
+        pdf.m_uiImageDataLength = (uint)abImage.Length;
+        return pdf;
+    }
+
+    /// <summary>
+    /// Counts the pages of a PDF file.
+    /// </summary>
+    /// <param name="strFilePath">
+    /// Path to the PDF file.
+    /// </param>
+    /// <param name="strPassword">
+    /// Password for PDF files that are encrypted; otherwise, <c>Null</c>.
+    /// </param>
+    /// <returns>
+    /// The number of pages.
+    /// </returns>
+    unsafe static public uint GetPageCount(string strFilePath, byte *strPassword)
+    {
+        return uint.Parse(Encoding.ASCII.GetString(RunCommandLine(BuildCommandLine(strFilePath, 0, false, true, strPassword))));
+    }
+
+    /// <summary>
+    /// Runs idrspdf215.exe with the arguments of a command line.
+    /// </summary>
+    /// <param name="strCommandLine">
+    /// The command line that BuildCommandLine built.
+    /// </param>
+    /// <returns>
+    /// The bytes the process wrote on its standard output.
+    /// </returns>
+    static private byte[] RunCommandLine(string strCommandLine)
+    {
+        string strProgram = Path.Combine(GetAssemblyFolder(), "idrspdf215.exe");
+        ProcessStartInfo info = new ProcessStartInfo(strProgram, strCommandLine.Substring(strProgram.Length));
+        info.UseShellExecute = false;
+        info.RedirectStandardOutput = true;
+        using (Process process = Process.Start(info))
+        {
+            MemoryStream output = new MemoryStream();
+            process.StandardOutput.BaseStream.CopyTo(output);
+            process.WaitForExit();
+            if (process.ExitCode != 0)
+            {
+                throw new CIDRSPdfException(process.ExitCode);
+            }
+            return output.ToArray();
+        }
     }
 
     /// <summary>
