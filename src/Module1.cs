@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// The C runtime functions that CAsposePdf calls.
+/// The C runtime functions that the component calls.
 /// </summary>
 internal static class Module1
 {

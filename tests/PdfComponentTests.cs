@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using Xunit;
 
-public unsafe class CAsposePdfTests
+public unsafe class PdfComponentTests
 {
     static readonly string Plain = Path.Combine(AppContext.BaseDirectory, "two-pages.pdf");
     static readonly string Encrypted = Path.Combine(AppContext.BaseDirectory, "encrypted.pdf");
