@@ -20,7 +20,7 @@ internal class CAsposePdf: IDisposable
         {
     		// The pointer is cleared after freeing so a later Close or Dispose does not free it
     		// again.
-    		Module1.free(m_pbImageBuffer);
+    		CRuntime.free(m_pbImageBuffer);
 	    	m_pbImageBuffer = null;
 		}
     }
@@ -32,7 +32,7 @@ internal class CAsposePdf: IDisposable
     {
         if (m_pbImageBuffer != null)
         {
-    		Module1.free(m_pbImageBuffer);
+    		CRuntime.free(m_pbImageBuffer);
 	    	m_pbImageBuffer = null;
 		}
     }
@@ -60,7 +60,7 @@ internal class CAsposePdf: IDisposable
     {
         if (m_pbImageBuffer != null)
         {
-    		Module1.free(m_pbImageBuffer);
+    		CRuntime.free(m_pbImageBuffer);
 	    	m_pbImageBuffer = null;
 		}
     }
@@ -159,7 +159,7 @@ internal class CAsposePdf: IDisposable
     {
         byte[] abImage = RunCommandLine(BuildCommandLine(strFilePath, uiPageIndex, bKeepAnnotations, false, strPassword));
         CAsposePdf pdf = new CAsposePdf();
-        pdf.m_pbImageBuffer = (byte *)Module1.malloc((uint)abImage.Length);
+        pdf.m_pbImageBuffer = (byte *)CRuntime.malloc((uint)abImage.Length);
         Marshal.Copy(abImage, 0, new IntPtr(pdf.m_pbImageBuffer), abImage.Length);
         pdf.m_uiImageDataLength = (uint)abImage.Length;
         return pdf;
@@ -274,7 +274,7 @@ internal class CAsposePdf: IDisposable
 
         ptrWstr = Marshal.StringToHGlobalUni(strValue);
         p =  (char *)ptrWstr.ToPointer();
-        Module1.wcsncpy_s(wstrBuffer, uiBufferSize, p, 0xFFFFFFFF);
+        CRuntime.wcsncpy_s(wstrBuffer, uiBufferSize, p, 0xFFFFFFFF);
         // Only the temporary copy is freed; the returned pointer is the caller's buffer.
         Marshal.FreeHGlobal(ptrWstr);
 		
@@ -297,7 +297,7 @@ internal class CAsposePdf: IDisposable
         {
             if (m_pbImageBuffer != null)
             {
-    		    Module1.free(m_pbImageBuffer);
+    		    CRuntime.free(m_pbImageBuffer);
 	    	    m_pbImageBuffer = null;
 		    }
         }

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// The C runtime functions that the component calls.
 /// </summary>
-internal static class Module1
+internal static class CRuntime
 {
     /// <summary>
     /// Allocates a memory block.
