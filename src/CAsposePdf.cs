@@ -291,9 +291,9 @@ internal class CAsposePdf: IDisposable
     }
 
     [HandleProcessCorruptedStateExceptions]
-    protected virtual unsafe void Dispose(bool t) 
+    protected virtual unsafe void Dispose(bool bDisposing) 
     {
-        if (t)
+        if (bDisposing)
         {
             if (m_pbImageBuffer != null)
             {
