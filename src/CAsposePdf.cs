@@ -127,10 +127,7 @@ internal class CAsposePdf: IDisposable
         // up to the first zero byte.
         if (strPassword != null && (*strPassword) != 0) {
             mcmLine += " /password:\"";
-            String strPwd;
-            IntPtr rawPwd = new IntPtr(strPassword);
-            strPwd = Marshal.PtrToStringAnsi(rawPwd);
-            mcmLine += EscapeQuotedArgument(strPwd);
+            mcmLine += EscapeQuotedArgument(Marshal.PtrToStringAnsi(new IntPtr(strPassword)));
             mcmLine += "\"";
         }
 
@@ -269,12 +266,8 @@ internal class CAsposePdf: IDisposable
     /// </param>
     unsafe static private char *ConvertStringToIdrsCWstr(string strValue, char *wstrBuffer, uint uiBufferSize)
     {
-        IntPtr ptrWstr;
-        char* p;
-
-        ptrWstr = Marshal.StringToHGlobalUni(strValue);
-        p =  (char *)ptrWstr.ToPointer();
-        CRuntime.wcsncpy_s(wstrBuffer, uiBufferSize, p, 0xFFFFFFFF);
+        IntPtr ptrWstr = Marshal.StringToHGlobalUni(strValue);
+        CRuntime.wcsncpy_s(wstrBuffer, uiBufferSize, (char *)ptrWstr.ToPointer(), uint.MaxValue);
         // Only the temporary copy is freed; the returned pointer is the caller's buffer.
         Marshal.FreeHGlobal(ptrWstr);
 		

@@ -32,7 +32,7 @@ internal static class CRuntime
 
     /// <summary>
     /// Copies src up to its zero or count characters, no more than fit in dest with the closing
-    /// zero, which is always written. A count of 0xFFFFFFFF truncates to fit.
+    /// zero, which is always written. A count of uint.MaxValue truncates to fit.
     /// </summary>
     /// <param name="dest">
     /// The destination buffer.
