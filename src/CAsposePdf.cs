@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.ExceptionServices;
 using System.Reflection;
 using System.IO;
 using System.Text;
@@ -96,7 +95,7 @@ internal class CAsposePdf: IDisposable
         //
         // The idrspdf215.exe component must be in the same folder of the C# assembly.
         //
-        string mcmLine = Path.Combine(Path.GetDirectoryName(new System.UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).Uri.LocalPath), "idrspdf215.exe");
+        string mcmLine = Path.Combine(Path.GetDirectoryName(new UriBuilder(Assembly.GetExecutingAssembly().CodeBase).Uri.LocalPath), "idrspdf215.exe");
 
         //
         // Check if file exists
@@ -248,7 +247,7 @@ internal class CAsposePdf: IDisposable
 
     private static string GetAssemblyFolder()
     {
-        return Path.GetDirectoryName(new System.UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).Uri.LocalPath);
+        return Path.GetDirectoryName(new UriBuilder(Assembly.GetExecutingAssembly().CodeBase).Uri.LocalPath);
     }
 
     /// <summary>
@@ -283,7 +282,6 @@ internal class CAsposePdf: IDisposable
         m_uiImageDataLength = 0;
     }
 
-    [HandleProcessCorruptedStateExceptions]
     protected virtual unsafe void Dispose(bool bDisposing) 
     {
         if (bDisposing)
