@@ -95,7 +95,7 @@ internal class CAsposePdf: IDisposable
         //
         // The idrspdf215.exe component must be in the same folder of the C# assembly.
         //
-        string mcmLine = Path.Combine(Path.GetDirectoryName(new UriBuilder(Assembly.GetExecutingAssembly().CodeBase).Uri.LocalPath), "idrspdf215.exe");
+        string mcmLine = Path.Combine(GetAssemblyFolder(), "idrspdf215.exe");
 
         //
         // Check if file exists
